@@ -476,14 +476,14 @@ internal static class Program
         // Every timed method adds its result to _sink, so a wrong delta here means an arm returned
         // wrong data during timing, not only during VerifyMaps.
         long sinkBefore = _sink;
-        double milliseconds = RunUnchecked(arm, op, keys, missKeys, repeats, insertRepeats, mapDictionary, mapIntMapMain, mapIntMapCurrent);
+        double sample = RunUnchecked(arm, op, keys, missKeys, repeats, insertRepeats, mapDictionary, mapIntMapMain, mapIntMapCurrent);
         long expectedSum = (long)keys.Length * (keys.Length + 1) / 2;
         // Values are stored as index + 1, so a full pass over n keys sums to n(n+1)/2 (n = 8 gives
         // 36); misses add 0, insert adds Count per map, and zero adds 1 per lookup because key 0
         // holds value 1.
         long expectedDelta = op == "miss" ? 0 : op == "insert" ? (long)keys.Length * insertRepeats : op == "zero" ? (long)keys.Length * repeats : expectedSum * repeats;
         if (_sink - sinkBefore != expectedDelta) throw new Exception("Timed checksum mismatch: " + arm + " " + op);
-        return milliseconds;
+        return sample;
     }
     private static double RunUnchecked(string arm, string op, int[] keys, int[] missKeys, int repeats, int insertRepeats, Dictionary<int, int> mapDictionary, OldIntMap.IntMap<int> mapIntMapMain, WallstopStudios.UnityHelpers.Core.DataStructure.IntMap<int> mapIntMapCurrent)
     {
